@@ -1,0 +1,83 @@
+using System;
+using System.IO;
+using System.Collections;
+using System.Runtime.InteropServices;
+using iTextSharp.text.xml.xmp;
+using System.Security;
+using System.Security.Permissions;
+
+namespace PDFStamp.MetaData
+{
+    /// <summary>
+    /// Collects document info entries and serializes them as an XMP packet.
+    /// </summary>
+    [ComVisible(true) ,Guid("30968de7-eae6-498e-ac77-327fec2d7d14"),
+    ClassInterface(ClassInterfaceType.AutoDual)]
+    public class ClassMetaData
+	{
+        [ComVisible(true)]
+        public Hashtable Info{
+            // Returns the live table, so changes made by callers affect the stored metadata
+            // directly.
+            get{return info;}
+            // Replacing the table discards any values set earlier. A null value makes later
+            // setters and GetStreamedMetaData fail.
+            set{this.info = value;}
+        }
+
+        [ComVisible(true)]
+        public Hashtable GetMetaData(){return info;}
+
+        [ComVisible(true)]
+        public string Author{
+            get{return (string)info["Author"];}
+            // Add throws if Author is already present, either from an earlier set or from a table
+            // assigned through Info.
+            set{this.info.Add("Author", value);}
+        }
+        [ComVisible(true)]
+        public string Title{
+            get{return (string)info["Title"];}
+            set{this.info.Add("Title", value);}
+        }
+        [ComVisible(true)]
+        public string Subject{
+            get{return (string)info["Subject"];}
+            set{this.info.Add("Subject", value);}
+        }
+        [ComVisible(true)]
+        public string Keywords{
+            get{return (string)info["Keywords"];}
+            set{this.info.Add("Keywords", value);}
+        }
+        [ComVisible(true)]
+        public string Producer{
+            get{return (string)info["Producer"];}
+            set{this.info.Add("Producer", value);}
+        }
+        [ComVisible(true)]
+        public string Creator{
+            get{return (string)info["Creator"];}
+            set{this.info.Add("Creator", value);}
+        }
+
+        private Hashtable info = new Hashtable();
+
+        public ClassMetaData()
+		{
+		}
+		
+		[ComVisible(true)]
+		/// <summary>Get stream array of bytes for MetaData.</summary>
+		public byte[] GetStreamedMetaData()
+		{
+			MemoryStream os = new MemoryStream();
+			// XmpWriter turns the Hashtable entries into XMP. Closing it flushes the packet into
+			// the MemoryStream before the bytes are read. An empty table still produces a packet
+			// with no document fields.
+			XmpWriter xmp = new XmpWriter(os, this.info);
+			xmp.Close();
+			return os.ToArray();
+		}
+	}
+}
