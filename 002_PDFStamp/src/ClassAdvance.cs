@@ -182,7 +182,7 @@ namespace PDFStamp
                     BaseFont baseFont = BaseFont.CreateFont("Helvetica-Bold", System.Text.Encoding.ASCII.EncodingName, false);
                     pdfData.SetFontAndSize(baseFont, 40);
                     //Determining the text location. In this case, the middle of the page.
-                    pdfData.SetRGBColorFill(255, 0, 0);
+                    pdfData.SetRgbColorFill(255, 0, 0);
                     // Atan2 of height over width gives the angle of the page diagonal, so the text
                     // runs corner to corner. For 595x842 this is about 54.7 degrees.
                     float pageAngle = (float)GetHypotenuseAngleInDegreesFrom(pageRectangle.Height, pageRectangle.Width);
@@ -212,9 +212,9 @@ namespace PDFStamp
         public bool XmlText(string xFile, string pFile, string oFile)
         {
             PdfReader reader = new PdfReader(pFile);
-            // OpenOrCreate does not truncate, so a longer existing output file keeps stale
-            // trailing bytes. The xFile argument and the XFA form are not used.
-            PdfStamper stamper = new PdfStamper(reader, new FileStream(oFile, FileMode.OpenOrCreate));
+            // Create truncates an existing output file. The xFile argument and the XFA form are not
+            // used.
+            PdfStamper stamper = new PdfStamper(reader, new FileStream(oFile, FileMode.Create));
             AcroFields form = stamper.AcroFields;
             XfaForm Xfaform = form.Xfa;
             stamper.Close();

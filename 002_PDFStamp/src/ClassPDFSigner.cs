@@ -97,7 +97,7 @@ namespace PDFStamp
                     D.Open();
                     // This starting size is overwritten for every page below, so it never reaches
                     // the output.
-                    D.SetPageSize(PageSize.LEDGER.Rotate());
+                    D.SetPageSize(PageSize.Ledger.Rotate());
 
                     PdfContentByte cb = W.DirectContent;
 
@@ -125,7 +125,7 @@ namespace PDFStamp
                     // A wrong or missing password opens the prompt and loops until the file opens
                     // or the user cancels. Only a local copy of the password is kept here, so
                     // OpenPassword is left unchanged.
-                    if (ex.Message == "Bad user Password")
+                    if (ex.Message == "Bad user password")
                     {
                         FormPassword FP = new FormPassword();
                         FP.Text = "Open Password";
@@ -204,7 +204,7 @@ namespace PDFStamp
                 {
                     // The retry depends on the exact message text iTextSharp gives for a wrong
                     // user password. Any other failure is rethrown with its message only.
-                    if (Ex.Message == "Bad user Password")
+                    if (Ex.Message == "Bad user password")
                     {
                         FormPassword FP = new FormPassword();
                         FP.Text = "Open Password";
@@ -425,7 +425,7 @@ namespace PDFStamp
             appearance.Acro6Layers = true;
             // Only the certificate chain is passed here. The signature bytes come from
             // TokenCertificate.SignMsg and are inserted by hand at Close.
-            appearance.SetCrypto(null, TokenCertificate.Chain, null, PdfSignatureAppearance.WINCER_SIGNED);
+            appearance.SetCrypto(null, TokenCertificate.Chain, null, PdfSignatureAppearance.WincerSigned);
 
 
             // Empty values leave the field unset in the signature dictionary, so blank entries add
@@ -641,13 +641,13 @@ namespace PDFStamp
             }
             // IMPORTANT: The signature should always be the last thing to be written in the PDF document (after closing the temp)
 
-            PdfSignature signature = new PdfSignature(PdfName.ADOBE_PPKMS, PdfName.ADBE_PKCS7_SHA1);
+            PdfSignature signature = new PdfSignature(PdfName.AdobePpkms, PdfName.AdbePkcs7Sha1);
             appearance.CryptoDictionary = signature;
             int csize = 4000;
-            Hashtable exc = new Hashtable();
+            System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
             // The signature is written as hex, so each byte takes two characters, plus two for the
             // angle brackets: 4000 bytes reserve 4000 * 2 + 2 = 8002 characters in the file.
-            exc[PdfName.CONTENTS] = csize * 2 + 2;
+            exc[PdfName.Contents] = csize * 2 + 2;
             // PreClose writes the document with a placeholder for the contents and fixes the byte
             // ranges. Nothing may change the appearance or dictionary after this point.
             appearance.PreClose(exc);
@@ -693,7 +693,7 @@ namespace PDFStamp
             // The signed bytes go into a buffer fixed at csize bytes. Any unused tail stays zero,
             // so the hex string always fills exactly the space reserved at PreClose.
             Array.Copy(pk, 0, outc, 0, pk.Length);
-            dic2.Put(PdfName.CONTENTS, new PdfString(outc).SetHexWriting(true));
+            dic2.Put(PdfName.Contents, new PdfString(outc).SetHexWriting(true));
 
             appearance.Close(dic2);
             fout.Close();
@@ -742,7 +742,7 @@ namespace PDFStamp
                 }
                 catch (Exception Ex)
                 {
-                    if (Ex.Message == "Bad user Password")
+                    if (Ex.Message == "Bad user password")
                     {
                         FormPassword FP = new FormPassword();
                         FP.Text = "Open Password";
@@ -927,7 +927,7 @@ namespace PDFStamp
             appearance.Acro6Layers = true;
             // With a PFX file, the private key is available in memory, so iTextSharp computes and
             // embeds the signature itself when the stamper is closed.
-            appearance.SetCrypto(PFXCertificate.AsymmetricKeyParameter1, PFXCertificate.Chain, null, PdfSignatureAppearance.WINCER_SIGNED);
+            appearance.SetCrypto(PFXCertificate.AsymmetricKeyParameter1, PFXCertificate.Chain, null, PdfSignatureAppearance.WincerSigned);
 
 
             if (PInfo.Reason != "") appearance.Reason = PInfo.Reason;
@@ -1114,6 +1114,7 @@ namespace PDFStamp
             }
             // IMPORTANT: The signature should always be the last thing to be written in the PDF document (after closing the temp)
             stamper.Close();
+            fout.Close();
             // As written, this overload reports success whenever it reaches the end. Failures
             // surface as exceptions.
             return true;

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.util;
 using System.Runtime.InteropServices;
 using iTextSharp.text.xml.xmp;
 using System.Security;
@@ -16,7 +17,7 @@ namespace PDFStamp.MetaData
     public class ClassMetaData
 	{
         [ComVisible(true)]
-        public Hashtable Info{
+        public NullValueDictionary<string, string> Info{
             // Returns the live table, so changes made by callers affect the stored metadata
             // directly.
             get{return info;}
@@ -26,7 +27,7 @@ namespace PDFStamp.MetaData
         }
 
         [ComVisible(true)]
-        public Hashtable GetMetaData(){return info;}
+        public NullValueDictionary<string, string> GetMetaData(){return info;}
 
         [ComVisible(true)]
         public string Author{
@@ -61,7 +62,7 @@ namespace PDFStamp.MetaData
             set{this.info.Add("Creator", value);}
         }
 
-        private Hashtable info = new Hashtable();
+        private NullValueDictionary<string, string> info = new NullValueDictionary<string, string>();
 
         public ClassMetaData()
 		{
@@ -72,7 +73,7 @@ namespace PDFStamp.MetaData
 		public byte[] GetStreamedMetaData()
 		{
 			MemoryStream os = new MemoryStream();
-			// XmpWriter turns the Hashtable entries into XMP. Closing it flushes the packet into
+			// XmpWriter turns the table entries into XMP. Closing it flushes the packet into
 			// the MemoryStream before the bytes are read. An empty table still produces a packet
 			// with no document fields.
 			XmpWriter xmp = new XmpWriter(os, this.info);

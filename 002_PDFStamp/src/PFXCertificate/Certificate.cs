@@ -108,10 +108,11 @@ namespace PDFStamp.PFXCertificate
         public Certificate(string szCertificatePath)
         {           
             szPath=szCertificatePath;			                    
+            // Without a password argument the file is opened with the empty password, which is
+            // what a PFX exported without a password uses.
+            szPassword = "";
             try
             {
-                    // This constructor never sets a password, so ProcessCertificate calls
-                    // ToCharArray on null. That error is shown in a message box and then rethrown.
                     ProcessCertificate();
             }
             catch(Exception err)
@@ -148,7 +149,8 @@ namespace PDFStamp.PFXCertificate
             {
                 // The FileStream is not disposed here, so the file may stay open until the stream
                 // is finalized.
-                Pkcs12Store  pk12 = new Pkcs12Store( new FileStream( szPath, FileMode.Open, FileAccess.Read ), szPassword.ToCharArray() );
+                Pkcs12Store  pk12 = new Pkcs12StoreBuilder().Build();
+                pk12.Load( new FileStream( szPath, FileMode.Open, FileAccess.Read ), szPassword.ToCharArray() );
                 
                 // Iterate all certificate entries which count is > 1 if certificate has a chain.
                 if (pk12.Count > 0)
@@ -214,14 +216,14 @@ namespace PDFStamp.PFXCertificate
         [ComVisible(true)]
         public string GetFieldValue(string FieldID)
         {
-            // The comparison ignores case only for SERIALNUMBER. Other IDs go to PdfPKCS7 subject
+            // The comparison ignores case only for SERIALNUMBER. Other IDs go to PdfPkcs7 subject
             // lookup on the first certificate in the chain. This throws if no certificate was
             // loaded.
             if (FieldID.ToUpper() == "SERIALNUMBER")
                 return this.Chain[0].SerialNumber.ToString();
             else
             {
-                return PdfPKCS7.GetSubjectFields(this.Chain[0]).GetField(FieldID);
+                return PdfPkcs7.GetSubjectFields(this.Chain[0]).GetField(FieldID);
             }
         }
     }

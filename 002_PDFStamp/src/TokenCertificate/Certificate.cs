@@ -11,6 +11,7 @@ using Org.BouncyCastle.Crypto.Parameters;
 using iTextSharp.text.pdf;
 using System.Runtime.InteropServices;
 using X509Certificate = Org.BouncyCastle.X509.X509Certificate;
+using ContentInfo = System.Security.Cryptography.Pkcs.ContentInfo;
 
 namespace PDFStamp.TokenCertificate
 {
@@ -156,7 +157,7 @@ namespace PDFStamp.TokenCertificate
             if(FieldID.ToUpper()=="SERIALNUMBER")
                 return this.chain[0].SerialNumber.ToString();
             else
-                return PdfPKCS7.GetSubjectFields(this.chain[0]).GetField(FieldID);
+                return PdfPkcs7.GetSubjectFields(this.chain[0]).GetField(FieldID);
         }
     }
 }
