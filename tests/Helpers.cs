@@ -76,15 +76,11 @@ namespace Security.Tests
             return pages;
         }
 
-        /// <summary>The test certificate with its key in the CurrentUser My store, as certmgr -add -c -p puts it.</summary>
+        /// <summary>Puts the test certificate with its key in the CurrentUser My store, as its user does.</summary>
         public static X509Certificate2 StoreCertificate()
         {
-            X509Certificate2 certificate = new X509Certificate2(Data("signer.pfx"), PfxPassword, X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
-            X509Store store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(certificate);
-            store.Close();
-            return certificate;
+            Run("certmgr", "-add -c -p " + PfxPassword + " My \"" + Data("signer.pfx") + "\"");
+            return new X509Certificate2(Data("signer.pfx"), PfxPassword);
         }
 
         /// <summary>
