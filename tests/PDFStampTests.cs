@@ -185,7 +185,7 @@ namespace Security.Tests
             Assert.Equal(300, (Word(words, "A")[0] + Word(words, "A")[2]) / 2, 0);
             Assert.Equal(320, (Word(words, "B")[0] + Word(words, "B")[2]) / 2, 0);
             Assert.InRange(Word(words, "A")[3], 195, 203);
-            Assert.Single(Run("pdfimages", "-list " + output).Split('\n').Where(l => l.TrimStart().StartsWith("2 ")));
+            Assert.Single(Run("pdfimages", "-list " + output).Split('\n'), l => l.TrimStart().StartsWith("2 "));
         }
 
         static double[] Word(string bbox, string word)
