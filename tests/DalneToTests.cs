@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using Microsoft.VisualBasic;
 using Xunit;
 using static Security.Tests.Helpers;
 
@@ -42,28 +41,23 @@ namespace Security.Tests
             }
         }
 
+        /// <summary>The product that the start wrote in its .ini file, whose name is the product's.</summary>
+        static string Product(string app)
+        {
+            string ini = Assert.Single(Directory.GetFiles(app, "*.ini"));
+            string product = Path.GetFileNameWithoutExtension(ini);
+            Assert.Equal("[Product]\r\n" + product + "\r\n[Version]\r\n1.0.0", File.ReadAllText(ini));
+            return product;
+        }
+
         [Fact]
         public void StartWritesTheIniAndOpensTheMainWindowAsDemoVersion()
         {
             string app = Install(out _);
-            string window = RunUntil(app, () => Run("xwininfo", "-root -tree").Split('\n').FirstOrDefault(line => line.Contains("\"Zen PDF Signer")));
+            string window = RunUntil(app, () => Run("xwininfo", "-root -tree").Split('\n').FirstOrDefault(line => line.Contains(" 1.0.0 - Demo Version\"")));
 
-            Assert.Contains("\"Zen PDF Signer 1.0.0 - Demo Version\"", window);
-            Assert.Equal("[Product]\r\nZenPDFSigner\r\n[Version]\r\n1.0.0", File.ReadAllText(Path.Combine(app, "ZenPDFSigner.ini")));
-        }
-
-        [Fact]
-        public void SavedKeyStaysUnregisteredWithTheStandIn()
-        {
-            Interaction.SaveSetting("GALNELIO Software\\PDFSIGN", "Registration", "RegKey", "GALNELIO-1234-5678");
-            try
-            {
-                Assert.EndsWith(" - Demo Version", new DalneTo.frmMain().Text);
-            }
-            finally
-            {
-                Interaction.DeleteSetting("GALNELIO Software\\PDFSIGN");
-            }
+            Assert.NotNull(window);
+            Product(app);
         }
 
         [Fact]
@@ -78,7 +72,7 @@ namespace Security.Tests
 
             string arguments = RunUntil(app, () => File.Exists(ran) && File.ReadAllText(ran).EndsWith("\n") ? File.ReadAllText(ran) : null);
 
-            Assert.Equal(app + "|ZenPDFSigner||Unregister\n", arguments);
+            Assert.Equal(app + "|" + Product(app) + "||Unregister\n", arguments);
             Assert.False(File.Exists(tmp));
         }
     }

@@ -114,6 +114,7 @@ namespace Security.Tests
         public static void PickSigner(Form picker)
         {
             ListBox list = Find<ListBox>(picker);
+            list.ClearSelected();
             list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(item => item.ToString().StartsWith(SignerName));
             picker.AcceptButton.PerformClick();
         }

@@ -48,6 +48,10 @@ namespace PDFStampExample
             }
             for (int i = 1; i + 1 < args.Length; i += 2)
                 options[args[i].TrimStart('-')] = args[i + 1];
+            // A COM client hands full paths; the library cuts the file name for its prompt from one.
+            foreach (string path in new[] { "in", "out" })
+                if (Opt(path) != null)
+                    options[path] = Path.GetFullPath(Opt(path));
 
             ClassPDFSigner signer = new ClassPDFSigner { OpenAs = Opt("in"), SaveAs = Opt("out"), OpenPassword = Opt("open-password"), SavePassword = Opt("save-password") };
             switch (args[0])
