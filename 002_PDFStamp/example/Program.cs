@@ -49,7 +49,7 @@ namespace PDFStampExample
             for (int i = 1; i + 1 < args.Length; i += 2)
                 options[args[i].TrimStart('-')] = args[i + 1];
             // A COM client hands full paths; the library cuts the file name for its prompt from one.
-            foreach (string path in new[] { "in", "out" })
+            foreach (string path in new[] { "in", "out", "image" })
                 if (Opt(path) != null)
                     options[path] = Path.GetFullPath(Opt(path));
 
@@ -107,7 +107,7 @@ namespace PDFStampExample
                 string[] pair = flag.Split('=');
                 typeof(ClassParameters).GetProperty(pair[0]).SetValue(p, pair.Length == 1 || bool.Parse(pair[1]));
             }
-            if (Opt("image") != null) p.ImagePath = Path.GetFullPath(Opt("image"));
+            if (Opt("image") != null) p.ImagePath = Opt("image");
             p.ImagePosition = (ClassParameters.imgPosition)Enum.Parse(typeof(ClassParameters.imgPosition), Opt("image-position", "AutoFit"));
             p.ImageAlign = (ClassParameters.imgAlign)Enum.Parse(typeof(ClassParameters.imgAlign), Opt("image-align", "Left"));
             float[] r = Numbers("rect", "36,36,236,106");
