@@ -59,11 +59,11 @@ namespace Security.Tests
             }
         }
 
-        /// <summary>pdfsig's verdict on each signature, in the order it lists them.</summary>
-        public static List<string> Verdicts(string pdf, string password = null)
+        /// <summary>pdfsig's verdict (or the line it labels so) on each signature, in the order it lists them.</summary>
+        public static List<string> Verdicts(string pdf, string password = null, string label = "Signature Validation")
         {
             string output = Run("pdfsig", (password == null ? "" : "-opw " + password + " ") + "\"" + pdf + "\"");
-            return output.Split('\n').Where(l => l.Contains("Signature Validation:")).Select(l => l.Split(':')[1].Trim()).ToList();
+            return output.Split('\n').Where(l => l.Contains(label + ":")).Select(l => l.Split(':')[1].Trim()).ToList();
         }
 
         /// <summary>The page of each signature field that holds a signature.</summary>

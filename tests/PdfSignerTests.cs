@@ -46,15 +46,30 @@ namespace Security.Tests
         {
             StoreCertificate();
             Answer(picker => picker.AcceptButton.PerformClick());
-            Assert.Throws<ArgumentOutOfRangeException>(() => new Class1().PDFSigner(Base64Pdf(1), "700", "key", "Mon Jan 1 10:00:00 UTC+0530 1990"));
+            Assert.Null(new Class1().PDFSigner(Base64Pdf(1), "700", "key", "Mon Jan 1 10:00:00 UTC+0530 1990"));
         }
 
         [Fact]
-        public void SignDocumentSignsAPdfOfSeveralPages()
+        public void SignDocumentReturnsThePdfSignedWithSha256OnEveryPage()
         {
             StoreCertificate();
             Answer(PickSigner);
-            new Class1().Sign_document(Base64Pdf(3), new[] { "700", "400", "60" });
+            string output = Path.Combine(TempDir(), "signed.pdf");
+            File.WriteAllBytes(output, Convert.FromBase64String(new Class1().Sign_document(Base64Pdf(3), new[] { "700", "400", "60" })));
+
+            Assert.Equal(new[] { 1, 2, 3 }, SignedPages(output));
+            Assert.Equal(Enumerable.Repeat("Signature is Valid.", 3), Verdicts(output));
+            Assert.Equal(Enumerable.Repeat("SHA-256", 3), Verdicts(output, label: "Signing Hash Algorithm"));
+            Assert.Contains("Total document signed", Run("pdfsig", output));
+            Assert.DoesNotContain(new string('\0', 16), File.ReadAllText(output, System.Text.Encoding.GetEncoding(28591)));
+        }
+
+        [Fact]
+        public void SignDocumentCancelledInThePickerSignsNothing()
+        {
+            StoreCertificate();
+            Answer(picker => picker.CancelButton.PerformClick());
+            Assert.Null(new Class1().Sign_document(Base64Pdf(1), new[] { "700" }));
         }
 
         [Fact]

@@ -21,7 +21,9 @@ namespace pdfSignerExample
 
             string pdf = Convert.ToBase64String(File.ReadAllBytes(args[0]));
             string answer = signer.PDFSigner(pdf, args[1], args[2], args[3]);
-            if (answer == "N")
+            if (answer == null)
+                Console.WriteLine("PDFSigner: no certificate chosen");
+            else if (answer == "N")
                 Console.WriteLine("PDFSigner: N (the key is not the certificate's)");
             else
             {
@@ -29,8 +31,15 @@ namespace pdfSignerExample
                 Console.WriteLine("PDFSigner: signed PDF written to " + args[4]);
             }
 
-            signer.Sign_document(pdf, args[1].Split(','));
-            Console.WriteLine("Sign_document: done");
+            string signedDocument = signer.Sign_document(pdf, args[1].Split(','));
+            string documentPath = Path.ChangeExtension(args[4], ".Sign_document.pdf");
+            if (signedDocument == null)
+                Console.WriteLine("Sign_document: no certificate chosen");
+            else
+            {
+                File.WriteAllBytes(documentPath, Convert.FromBase64String(signedDocument));
+                Console.WriteLine("Sign_document: signed PDF written to " + documentPath);
+            }
             return 0;
         }
     }
