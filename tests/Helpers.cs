@@ -9,7 +9,7 @@ using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Xunit;
 
-// Signing uses one temp folder under the user's Documents, and dialogs are answered on the
+// Signing uses one temp folder under the system temp folder, and dialogs are answered on the
 // test's own thread: one test at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -76,11 +76,11 @@ namespace Security.Tests
             return pages;
         }
 
-        /// <summary>Puts the test certificate with its key in the CurrentUser My store, as its user does.</summary>
-        public static X509Certificate2 StoreCertificate()
+        /// <summary>Puts a test certificate with its key in the CurrentUser My store, as its user does.</summary>
+        public static X509Certificate2 StoreCertificate(string file = "signer.pfx")
         {
-            Run("certmgr", "-add -c -p " + PfxPassword + " My \"" + Data("signer.pfx") + "\"");
-            return new X509Certificate2(Data("signer.pfx"), PfxPassword);
+            Run("certmgr", "-add -c -p " + PfxPassword + " My \"" + Data(file) + "\"");
+            return new X509Certificate2(Data(file), PfxPassword);
         }
 
         /// <summary>
@@ -113,9 +113,15 @@ namespace Security.Tests
         /// <summary>Picks the test certificate in the certificate picker and presses OK.</summary>
         public static void PickSigner(Form picker)
         {
+            Pick(picker, SignerName);
+        }
+
+        /// <summary>Picks the certificate with the given name in the certificate picker and presses OK.</summary>
+        public static void Pick(Form picker, string name)
+        {
             ListBox list = Find<ListBox>(picker);
             list.ClearSelected();
-            list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(item => item.ToString().StartsWith(SignerName));
+            list.SelectedIndex = list.Items.Cast<object>().ToList().FindIndex(item => item.ToString().StartsWith(name + "  "));
             picker.AcceptButton.PerformClick();
         }
     }

@@ -67,10 +67,15 @@ namespace Security.Tests
             ClassPDFSigner signer = Signer(MakePdf(Path.Combine(dir, "in.pdf"), 3), output, ClassParameters.SigOnPage.Both);
             signer.SavePassword = "pw";
             signer.PFXCertificate = new PDFStamp.PFXCertificate.Certificate(Data("signer.pfx"), PfxPassword);
+            string own = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "temp", "own.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(own));
+            File.WriteAllText(own, "the user's own file");
 
             Assert.True(signer.SignPFXStart());
             Assert.Throws<BadPasswordException>(() => new PdfReader(output));
             AssertSigned(output, new[] { 1, 3 }, "pw");
+            Assert.True(File.Exists(own));
+            File.Delete(own);
         }
 
         [Fact]
@@ -118,6 +123,21 @@ namespace Security.Tests
 
             Assert.True(signer.SignTokenStart());
             AssertSigned(output, new[] { 1, 2 });
+            Assert.Equal(new[] { "SHA-256", "SHA-256" }, Verdicts(output, label: "Signing Hash Algorithm"));
+        }
+
+        [Fact]
+        public void TokenSigningFailsCleanlyWhenTheSignatureOutgrowsItsSpace()
+        {
+            StoreCertificate("wide.pfx");
+            string dir = TempDir();
+            string output = Path.Combine(dir, "signed.pdf");
+            ClassPDFSigner signer = Signer(MakePdf(Path.Combine(dir, "in.pdf"), 1), output, ClassParameters.SigOnPage.First);
+            Answer(picker => Pick(picker, "Wide Signer"));
+            signer.TokenCertificate = PDFStamp.TokenCertificate.Certificate.GetTokenCertificate(IntPtr.Zero);
+
+            Assert.False(signer.SignTokenStart());
+            Assert.False(File.Exists(output));
         }
 
         [Fact]

@@ -138,9 +138,8 @@ namespace PDFStamp
         [ComVisible(true)]
         public bool WriteImageOnPos(float Left, float Top, string FileOpenAs)
         {
-            // The file stream is never closed, so the image file stays open until the object is
-            // collected.
-            System.IO.Stream fs = new System.IO.FileStream(FileOpenAs, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
+            // The file stream is closed when the method returns, once the image has been read.
+            using System.IO.Stream fs = new System.IO.FileStream(FileOpenAs, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
             PdfContentByte cb = oPdfWriter.DirectContent;
             Image img = Image.GetInstance(fs);
 

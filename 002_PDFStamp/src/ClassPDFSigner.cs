@@ -93,7 +93,8 @@ namespace PDFStamp
                     Document D = new Document();
                     // The writer is created without encryption, so the output file has no open
                     // password.
-                    PdfWriter W = PdfWriter.GetInstance(D, new FileStream(FileSaveAs, FileMode.Create));
+                    using FileStream output = new FileStream(FileSaveAs, FileMode.Create);
+                    PdfWriter W = PdfWriter.GetInstance(D, output);
                     D.Open();
                     // This starting size is overwritten for every page below, so it never reaches
                     // the output.
@@ -163,13 +164,14 @@ namespace PDFStamp
             PdfReader R = null;
             string currPath = "";
             string FinalFile = "";
+            string SourceFile = OpenAs;
             while (true)
             {
                 try
                 {
-                    // The temp folder under the user's Documents is wiped at the start, so files
-                    // left by an earlier run are never chained into this one.
-                    currPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\temp\";
+                    // The library's own folder under the system temp folder is wiped at the start, so
+                    // files left by an earlier run are never chained into this one.
+                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
                     if (System.IO.Directory.Exists(currPath))
                         System.IO.Directory.Delete(currPath, true);
                     if (OpenPassword == "" || OpenPassword == null) //no password
@@ -192,7 +194,7 @@ namespace PDFStamp
                             // uses SavePassword as both the user and owner password, and printing
                             // and screen readers are allowed. From here on OpenAs points at that
                             // copy, which is why the per-page methods open with SavePassword
-                            // whenever it is set.
+                            // whenever it is set. OpenAs names the source again at the end.
                             PdfEncryptor.Encrypt(R, new FileStream(currPath + "tempProtected.pdf", FileMode.Append), true, SavePassword, SavePassword, PdfWriter.ALLOW_PRINTING | PdfWriter.ALLOW_SCREENREADERS);
                             OpenAs = currPath + "tempProtected.pdf";
                             R = new PdfReader(OpenAs, ConvertToByte(SavePassword));
@@ -242,7 +244,7 @@ namespace PDFStamp
                     break;
                 case ClassParameters.SigOnPage.Both:
                     Status = true;
-                    currPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\temp\";
+                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
                     FinalFile = OpenAs;
                     System.IO.Directory.CreateDirectory(currPath);
                     if (System.IO.Directory.Exists(currPath))
@@ -279,7 +281,7 @@ namespace PDFStamp
                     break;
                 case ClassParameters.SigOnPage.All:
                     Status = true;
-                    currPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\temp\";
+                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
                     FinalFile = OpenAs;
                     System.IO.Directory.CreateDirectory(currPath);
                     if (System.IO.Directory.Exists(currPath))
@@ -309,7 +311,7 @@ namespace PDFStamp
                     if (PInfo.sigOnPageCustomizeNo.Contains("-") || PInfo.sigOnPageCustomizeNo.Contains(","))
                     {
                         Status = true;
-                        currPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\temp\";
+                        currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
                         FinalFile = OpenAs;
                         System.IO.Directory.CreateDirectory(currPath);
                         if (System.IO.Directory.Exists(currPath))
@@ -324,10 +326,11 @@ namespace PDFStamp
                                 if (PageNoArray.Length <= 1)
                                 {
                                     // Prefixing "0" makes an empty piece parse as page 0 instead
-                                    // of throwing. Input such as "3" still gives 3. A non-digit
-                                    // throws FormatException, and any value above 32767 overflows
-                                    // Int16.
+                                    // of throwing, and page 0 is skipped. Input such as "3" still
+                                    // gives 3. A non-digit throws FormatException, and any value
+                                    // above 32767 overflows Int16.
                                     int actualPageNo = Convert.ToInt16("0" + PageNoArray[0]);
+                                    if (actualPageNo == 0) continue;
                                     Status = Status && SignTokenStart(actualPageNo, FinalFile, currPath + "temp" + actualPageNo.ToString() + ".pdf");
                                     FinalFile = currPath + "temp" + actualPageNo.ToString() + ".pdf";
                                 }
@@ -375,11 +378,12 @@ namespace PDFStamp
             }
 
             // The temp folder holding tempProtected.pdf is removed only when a save password
-            // created it.
+            // created it, and OpenAs is set back to the source.
             if (SavePassword != "" && SavePassword != null)//password
             {
                 if (System.IO.Directory.Exists(currPath))
                     System.IO.Directory.Delete(currPath, true);
+                OpenAs = SourceFile;
             }
             return Status;
         }
@@ -414,7 +418,7 @@ namespace PDFStamp
             {
                 R = new PdfReader(OpenAs, ConvertToByte(SavePassword));
             }
-            FileStream fout = new FileStream(SaveAs, FileMode.Create, FileAccess.Write);
+            using FileStream fout = new FileStream(SaveAs, FileMode.Create, FileAccess.Write);
             // The null version character keeps the source PDF version. Append mode adds the
             // signature as a new revision, so signatures placed on earlier pages by the chained
             // calls stay valid.
@@ -591,8 +595,11 @@ namespace PDFStamp
                     height -= 10;
                     temp.ShowTextAligned(PdfContentByte.ALIGN_LEFT, Name ?? "", lfCoordinates, height, 0);
                 }
-                // Center- and right-aligned images are placed after the text, using the same
-                // height limit but measured again from the top of the field.
+                // And finally close it
+                temp.EndText();
+
+                // Center- and right-aligned images are placed after the text, outside the text
+                // object, using the same height limit but measured again from the top of the field.
                 if (PInfo.isVisibleBackImage && PInfo.ImagePath != "" && !PInfo.isImageAsBackground && PInfo.ImageAlign != ClassParameters.imgAlign.Left)
                 {
                     // height and lfCoordinates are reset here only to size the image; the text has
@@ -635,13 +642,10 @@ namespace PDFStamp
                         temp.AddImage(image);
                     }
                 }
-
-                // And finally close it
-                temp.EndText();
             }
             // IMPORTANT: The signature should always be the last thing to be written in the PDF document (after closing the temp)
 
-            PdfSignature signature = new PdfSignature(PdfName.AdobePpkms, PdfName.AdbePkcs7Sha1);
+            PdfSignature signature = new PdfSignature(PdfName.AdobePpkms, PdfName.AdbePkcs7Detached);
             appearance.CryptoDictionary = signature;
             int csize = 4000;
             System.util.NullValueDictionary<PdfName, int> exc = new System.util.NullValueDictionary<PdfName, int>();
@@ -651,32 +655,29 @@ namespace PDFStamp
             // PreClose writes the document with a placeholder for the contents and fixes the byte
             // ranges. Nothing may change the appearance or dictionary after this point.
             appearance.PreClose(exc);
-            HashAlgorithm sha = new SHA1CryptoServiceProvider();
-            // We get the hash from the string
+            MemoryStream signedRanges = new MemoryStream();
+            // We get the bytes to sign from the string
             Stream s = appearance.RangeStream;
             int read;
             byte[] buff = new byte[8192];
-            // Every byte of the range stream is hashed, in 8192-byte blocks, except the reserved
-            // contents gap. The digest therefore covers the final document layout.
+            // Every byte of the range stream is collected, in 8192-byte blocks, except the reserved
+            // contents gap. The signature therefore covers the final document layout.
             while ((read = s.Read(buff, 0, 8192)) > 0)
             {
-                sha.TransformBlock(buff, 0, read, buff, 0);
+                signedRanges.Write(buff, 0, read);
             }
-            // A zero-length final block only completes the hash; all data was already fed to
-            // TransformBlock.
-            sha.TransformFinalBlock(buff, 0, 0);
             // Pending window messages are processed before and after the token call, which can
             // block while the device works.
             System.Windows.Forms.Application.DoEvents();
-            // The token is given the digest alone, not the document. The private key never enters
-            // this process, which is why SetCrypto above gets a null key.
-            byte[] pk = TokenCertificate.SignMsg(sha.Hash, TokenCertificate.Card, false);
+            // The token signs the SHA-256 digest of these bytes in a detached signature. The private
+            // key never enters this process, which is why SetCrypto above gets a null key.
+            byte[] pk = TokenCertificate.SignMsg(signedRanges.ToArray(), TokenCertificate.Card, true);
             System.Windows.Forms.Application.DoEvents();
 
-            // A null result means the token did not sign. The half-written output is closed and
-            // deleted, and any error while deleting is ignored, so only the false return reports
-            // the failure.
-            if (pk == null)
+            // A null result means the token did not sign, and a longer signature does not fit the
+            // space reserved at PreClose. The half-written output is closed and deleted, and any
+            // error while deleting is ignored, so only the false return reports the failure.
+            if (pk == null || pk.Length > csize)
             {
                 fout.Close();
                 try
@@ -712,11 +713,12 @@ namespace PDFStamp
             PdfReader R = null;
             string currPath = "";
             string FinalFile = "";
+            string SourceFile = OpenAs;
             while (true)
             {
                 try
                 {
-                    currPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\temp\";
+                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
                     if (System.IO.Directory.Exists(currPath))
                         System.IO.Directory.Delete(currPath, true);
                     if (OpenPassword == "" || OpenPassword == null) //no password
@@ -773,7 +775,7 @@ namespace PDFStamp
                     break;
                 case ClassParameters.SigOnPage.Both:
                     Status = true;
-                    currPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\temp\";
+                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
                     FinalFile = OpenAs;
                     System.IO.Directory.CreateDirectory(currPath);
                     if (System.IO.Directory.Exists(currPath))
@@ -801,7 +803,7 @@ namespace PDFStamp
                     break;
                 case ClassParameters.SigOnPage.All:
                     Status = true;
-                    currPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\temp\";
+                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
                     FinalFile = OpenAs;
                     System.IO.Directory.CreateDirectory(currPath);
                     if (System.IO.Directory.Exists(currPath))
@@ -828,7 +830,7 @@ namespace PDFStamp
                     if (PInfo.sigOnPageCustomizeNo.Contains("-") || PInfo.sigOnPageCustomizeNo.Contains(","))
                     {
                         Status = true;
-                        currPath = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\temp\";
+                        currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
                         FinalFile = OpenAs;
                         System.IO.Directory.CreateDirectory(currPath);
                         if (System.IO.Directory.Exists(currPath))
@@ -841,6 +843,7 @@ namespace PDFStamp
                                 if (PageNoArray.Length <= 1)
                                 {
                                     int actualPageNo = Convert.ToInt16("0" + PageNoArray[0]);
+                                    if (actualPageNo == 0) continue;
                                     Status = Status && SignPFXStart(actualPageNo, FinalFile, currPath + "temp" + actualPageNo.ToString() + ".pdf");
                                     FinalFile = currPath + "temp" + actualPageNo.ToString() + ".pdf";
                                 }
@@ -887,6 +890,7 @@ namespace PDFStamp
             {
                 if (System.IO.Directory.Exists(currPath))
                     System.IO.Directory.Delete(currPath, true);
+                OpenAs = SourceFile;
             }
             return Status;
         }
@@ -919,7 +923,7 @@ namespace PDFStamp
             {
                 R = new PdfReader(OpenAs, ConvertToByte(SavePassword));
             }
-            FileStream fout = new FileStream(SaveAs, FileMode.Create, FileAccess.Write);
+            using FileStream fout = new FileStream(SaveAs, FileMode.Create, FileAccess.Write);
             PdfStamper stamper = PdfStamper.CreateSignature(R, fout, '\0', null, true);
             stamper.MoreInfo = MetaData.GetMetaData();
             stamper.XmpMetadata = MetaData.GetStreamedMetaData();
@@ -1069,8 +1073,8 @@ namespace PDFStamp
                 // And finally close it
                 temp.EndText();
 
-                // The same deferred image step as in the token path, but here it runs after
-                // EndText, outside the text object.
+                // The same deferred image step as in the token path, after EndText, outside the
+                // text object.
                 if (PInfo.isVisibleBackImage && PInfo.ImagePath != "" && !PInfo.isImageAsBackground && PInfo.ImageAlign != ClassParameters.imgAlign.Left)
                 {
                     height = temp.Height;
@@ -1207,6 +1211,11 @@ namespace PDFStamp
                 string errorMessage = ex.InnerException != null ? ex.InnerException.Message : ex.Message;
                 if (!ErrorAsSilent) System.Windows.Forms.MessageBox.Show(errorMessage, ex.Message, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
                 return errorMessage;
+            }
+            finally
+            {
+                M.Dispose();
+                MailClient.Dispose();
             }
             return "Send Successfully";
         }

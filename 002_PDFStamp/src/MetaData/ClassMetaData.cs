@@ -32,34 +32,33 @@ namespace PDFStamp.MetaData
         [ComVisible(true)]
         public string Author{
             get{return (string)info["Author"];}
-            // Add throws if Author is already present, either from an earlier set or from a table
-            // assigned through Info.
-            set{this.info.Add("Author", value);}
+            // Setting a value again, or one already in a table assigned through Info, replaces it.
+            set{this.info["Author"] = value;}
         }
         [ComVisible(true)]
         public string Title{
             get{return (string)info["Title"];}
-            set{this.info.Add("Title", value);}
+            set{this.info["Title"] = value;}
         }
         [ComVisible(true)]
         public string Subject{
             get{return (string)info["Subject"];}
-            set{this.info.Add("Subject", value);}
+            set{this.info["Subject"] = value;}
         }
         [ComVisible(true)]
         public string Keywords{
             get{return (string)info["Keywords"];}
-            set{this.info.Add("Keywords", value);}
+            set{this.info["Keywords"] = value;}
         }
         [ComVisible(true)]
         public string Producer{
             get{return (string)info["Producer"];}
-            set{this.info.Add("Producer", value);}
+            set{this.info["Producer"] = value;}
         }
         [ComVisible(true)]
         public string Creator{
             get{return (string)info["Creator"];}
-            set{this.info.Add("Creator", value);}
+            set{this.info["Creator"] = value;}
         }
 
         private NullValueDictionary<string, string> info = new NullValueDictionary<string, string>();

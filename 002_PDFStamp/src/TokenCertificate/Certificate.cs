@@ -49,6 +49,7 @@ namespace PDFStamp.TokenCertificate
             // The dialog returns only the chosen certificate, so with SingleSelection the
             // collection holds zero or one item; zero means the user closed the dialog.
             CertCollection = X509Certificate2UI.SelectFromCollection(CertCollection, "Certificates", "Select one to sign", X509SelectionFlag.SingleSelection, hwndParent);
+            store.Close();
             if (CertCollection.Count > 0)
             {
                 X509Certificate2Enumerator enumerator = CertCollection.GetEnumerator();
@@ -61,10 +62,8 @@ namespace PDFStamp.TokenCertificate
             }            
             else
             {
-                // Thrown before store.Close, so the store is left open when the user cancels.
                 throw (new Exception("The operation was canceled by the user.\r\n"));
             }
-            store.Close();
         }
 
         /// <summary>
@@ -92,6 +91,7 @@ namespace PDFStamp.TokenCertificate
             // Only the signer's own certificate goes into the CMS message; a verifier has to
             // supply any intermediate certificates itself.
             cmsSigner.IncludeOption = X509IncludeOption.EndCertOnly;
+            cmsSigner.DigestAlgorithm = new System.Security.Cryptography.Oid("2.16.840.1.101.3.4.2.1");
             try
             {
                 // The false argument asks the platform to show any PIN or key-access prompt, which

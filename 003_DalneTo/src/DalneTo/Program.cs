@@ -22,7 +22,7 @@ namespace DalneTo
        {
           Ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Major.ToString()+"."+
                        System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString() + "." +
-                       System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Revision.ToString();
+                       System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.Build.ToString();
            Application.EnableVisualStyles();
           Application.SetCompatibleTextRenderingDefault(false);
           CreateINI("ZenPDFSigner");
