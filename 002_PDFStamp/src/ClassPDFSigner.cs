@@ -1118,7 +1118,6 @@ namespace PDFStamp
             }
             // IMPORTANT: The signature should always be the last thing to be written in the PDF document (after closing the temp)
             stamper.Close();
-            fout.Close();
             // As written, this overload reports success whenever it reaches the end. Failures
             // surface as exceptions.
             return true;
