@@ -54,7 +54,6 @@ namespace PDFStamp
         [ComVisible(true)]
         public void NewPage()
         {
-            PdfContentByte cb = oPdfWriter.DirectContent;
             //set page size and orientation and create new page
             oPdfDoc.SetPageSize(objPDFReader.GetPageSizeWithRotation(1));
             //start new page
@@ -64,7 +63,6 @@ namespace PDFStamp
         [ComVisible(true)]
         public void NewPage(int PageNo)
         {
-            PdfContentByte cb = oPdfWriter.DirectContent;
             //set page size and orientation and create new page
             oPdfDoc.SetPageSize(objPDFReader.GetPageSizeWithRotation(PageNo));
             //start new page

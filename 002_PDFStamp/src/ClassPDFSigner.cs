@@ -130,7 +130,7 @@ namespace PDFStamp
                     {
                         FormPassword FP = new FormPassword();
                         FP.Text = "Open Password";
-                        FP.label2.Text = "'" + FileOpenAs.ToString().Substring(System.IO.Directory.GetParent(FileOpenAs.ToString()).FullName.Length + 1) + "' is protected. Please enter a document open password.";
+                        FP.label2.Text = "'" + FileOpenAs.Substring(System.IO.Directory.GetParent(FileOpenAs).FullName.Length + 1) + "' is protected. Please enter a document open password.";
                         if (FP.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
                             openpassword = FP.Password.Text;
@@ -212,7 +212,7 @@ namespace PDFStamp
                         FP.Text = "Open Password";
                         // The file name shown in the prompt is taken as everything after the
                         // parent folder path and its separator.
-                        FP.label2.Text = "'" + OpenAs.ToString().Substring(System.IO.Directory.GetParent(OpenAs.ToString()).FullName.Length + 1) + "' is protected. Please enter a document open password.";
+                        FP.label2.Text = "'" + OpenAs.Substring(System.IO.Directory.GetParent(OpenAs).FullName.Length + 1) + "' is protected. Please enter a document open password.";
                         if (FP.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
                             // The entered password is stored in the field, so the retried open and
@@ -261,7 +261,7 @@ namespace PDFStamp
                             // - 1, and the loop increment then makes the next page the last one. A
                             // 10-page file is signed on page 1 and then page 10. A 1-page file is
                             // signed once.
-                            if ((R.NumberOfPages > 1) ? page == 1 : false)
+                            if (R.NumberOfPages > 1 && page == 1)
                                 page = R.NumberOfPages - 1;
                         }
                         try
@@ -662,7 +662,7 @@ namespace PDFStamp
             byte[] buff = new byte[8192];
             // Every byte of the range stream is collected, in 8192-byte blocks, except the reserved
             // contents gap. The signature therefore covers the final document layout.
-            while ((read = s.Read(buff, 0, 8192)) > 0)
+            while ((read = s.Read(buff, 0, buff.Length)) > 0)
             {
                 signedRanges.Write(buff, 0, read);
             }
@@ -688,7 +688,6 @@ namespace PDFStamp
                 { }
                 return false;
             }
-            string x1 = ConvertToString(pk);
             byte[] outc = new byte[csize];
             PdfDictionary dic2 = new PdfDictionary();
             // The signed bytes go into a buffer fixed at csize bytes. Any unused tail stays zero,
@@ -748,7 +747,7 @@ namespace PDFStamp
                     {
                         FormPassword FP = new FormPassword();
                         FP.Text = "Open Password";
-                        FP.label2.Text = "'" + OpenAs.ToString().Substring(System.IO.Directory.GetParent(OpenAs.ToString()).FullName.Length + 1) + "' is protected. Please enter a document open password.";
+                        FP.label2.Text = "'" + OpenAs.Substring(System.IO.Directory.GetParent(OpenAs).FullName.Length + 1) + "' is protected. Please enter a document open password.";
                         if (FP.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
                             OpenPassword = FP.Password.Text;
@@ -785,7 +784,7 @@ namespace PDFStamp
                             Status = Status && SignPFXStart(page, FinalFile, currPath + "temp" + page.ToString() + ".pdf");
                             FinalFile = currPath + "temp" + page.ToString() + ".pdf";
 
-                            if ((R.NumberOfPages > 1) ? page == 1 : false)
+                            if (R.NumberOfPages > 1 && page == 1)
                                 page = R.NumberOfPages - 1;
                         }
                         try
@@ -1158,7 +1157,6 @@ namespace PDFStamp
                 if (!ErrorAsSilent) System.Windows.Forms.MessageBox.Show("This message has no subject.", "Send Mail", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation);
                 return "This message has no subject.";
             }
-            M = new System.Net.Mail.MailMessage();
             MailClient = new System.Net.Mail.SmtpClient();
             MailClient.Credentials = new System.Net.NetworkCredential(SenderMailID, Password);
             // This conversion runs outside the try block, so a non-numeric port throws to the
@@ -1191,9 +1189,8 @@ namespace PDFStamp
                     // Blank entries, such as one left by a trailing comma, are skipped instead of
                     // being opened as files.
                     if (fileattach[i].Trim() == "") continue;
-                    M.Attachments.Add(new System.Net.Mail.Attachment(Convert.ToString(fileattach[i])));
+                    M.Attachments.Add(new System.Net.Mail.Attachment(fileattach[i]));
                 }
-                System.Net.Mail.AlternateView avHtml = System.Net.Mail.AlternateView.CreateAlternateViewFromString(Message, null, "text/html");
                 // The body is sent as HTML, so any markup in Message is rendered.
                 M.IsBodyHtml = true;
                 M.DeliveryNotificationOptions = System.Net.Mail.DeliveryNotificationOptions.OnFailure;
@@ -1231,21 +1228,6 @@ namespace PDFStamp
                 tempByte[i] = (byte)temp;
             }
             return tempByte;
-        }
-
-        /// <summary>
-        /// This is the reverse mapping: each byte becomes the character with the same code, 0 to
-        /// 255.
-        /// </summary>
-        private static string ConvertToString(byte[] cVal)
-        {
-            string tempStr = "";
-            for (int i = 0; i < cVal.Length; i++)
-            {
-                char temp = (char)cVal[i];
-                tempStr += temp;
-            }
-            return tempStr;
         }
     }
 }

@@ -31,33 +31,33 @@ namespace PDFStamp.MetaData
 
         [ComVisible(true)]
         public string Author{
-            get{return (string)info["Author"];}
+            get{return info["Author"];}
             // Setting a value again, or one already in a table assigned through Info, replaces it.
             set{this.info["Author"] = value;}
         }
         [ComVisible(true)]
         public string Title{
-            get{return (string)info["Title"];}
+            get{return info["Title"];}
             set{this.info["Title"] = value;}
         }
         [ComVisible(true)]
         public string Subject{
-            get{return (string)info["Subject"];}
+            get{return info["Subject"];}
             set{this.info["Subject"] = value;}
         }
         [ComVisible(true)]
         public string Keywords{
-            get{return (string)info["Keywords"];}
+            get{return info["Keywords"];}
             set{this.info["Keywords"] = value;}
         }
         [ComVisible(true)]
         public string Producer{
-            get{return (string)info["Producer"];}
+            get{return info["Producer"];}
             set{this.info["Producer"] = value;}
         }
         [ComVisible(true)]
         public string Creator{
-            get{return (string)info["Creator"];}
+            get{return info["Creator"];}
             set{this.info["Creator"] = value;}
         }
 

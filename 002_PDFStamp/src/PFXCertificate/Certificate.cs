@@ -70,7 +70,7 @@ namespace PDFStamp.PFXCertificate
                     }
                     catch (Exception err)
                     {
-                        MessageBox.Show(err.Message, Assembly.GetExecutingAssembly().GetName().Name.ToString(),
+                        MessageBox.Show(err.Message, Assembly.GetExecutingAssembly().GetName().Name,
                             MessageBoxButtons.OK, MessageBoxIcon.Error);
                         // The rejected password is dropped before asking again.
                         szPassword = null;
@@ -117,7 +117,7 @@ namespace PDFStamp.PFXCertificate
             }
             catch(Exception err)
             {
-                MessageBox.Show(err.Message,Assembly.GetExecutingAssembly().GetName().Name.ToString(),
+                MessageBox.Show(err.Message,Assembly.GetExecutingAssembly().GetName().Name,
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
                 // Only the message is kept in the new exception; the original exception type and
                 // stack are lost.
@@ -135,7 +135,7 @@ namespace PDFStamp.PFXCertificate
             }
             catch(Exception err)
             {
-                MessageBox.Show(err.Message,Assembly.GetExecutingAssembly().GetName().Name.ToString(),
+                MessageBox.Show(err.Message,Assembly.GetExecutingAssembly().GetName().Name,
                     MessageBoxButtons.OK, MessageBoxIcon.Error);
                 throw new Exception(err.Message);
             }    
@@ -158,7 +158,7 @@ namespace PDFStamp.PFXCertificate
                     // Takes the first alias that holds a private key. If none does, alias ends up
                     // as the last alias tried, or stays null when the store is empty.
                     foreach (string k in pk12.Aliases)
-                        if (pk12.IsKeyEntry(alias = (string)k))
+                        if (pk12.IsKeyEntry(alias = k))
                             break;
                 }
                     
@@ -166,14 +166,14 @@ namespace PDFStamp.PFXCertificate
                 // alias/friendlyname name-tag.   
                 objAsymmetricKeyParameter = pk12.GetKey(alias).Key;                
                 // Re-pack the certificate chain
-                Org.BouncyCastle.Pkcs.X509CertificateEntry[]  chain1 = pk12.GetCertificateChain(alias);
+                Org.BouncyCastle.Pkcs.X509CertificateEntry[]  chainEntries = pk12.GetCertificateChain(alias);
 
                 // The chain is copied into plain X509Certificate objects, because that is the type
                 // callers receive from Chain.
-                chain = new X509Certificate[chain1.Length];
+                chain = new X509Certificate[chainEntries.Length];
             
-                for (int i= 0; i < chain1.Length; ++i)
-                    chain[i] = chain1[i].Certificate;
+                for (int i= 0; i < chainEntries.Length; ++i)
+                    chain[i] = chainEntries[i].Certificate;
                 return true;
             }
             catch(Exception err)
@@ -189,8 +189,7 @@ namespace PDFStamp.PFXCertificate
             // for null to tell whether a certificate was loaded.
             try
             {
-                Certificate objCertif = new Certificate();
-                return objCertif;
+                return new Certificate();
             }
             catch
             {

@@ -111,9 +111,7 @@ namespace PDFStamp.TokenCertificate
         {
             try
             {
-                Certificate objCert;
-                objCert = new Certificate();
-                return objCert;
+                return new Certificate();
             }
             catch
             {
