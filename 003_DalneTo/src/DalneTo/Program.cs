@@ -72,11 +72,11 @@ namespace DalneTo
         }
         static void CreateINI(string ProductName)
         {
-            string vFileName = "[Product]" + '\r' + '\n';
-            vFileName += ProductName + '\r' + '\n';
-            vFileName += "[Version]" + '\r' + '\n';
-            vFileName += Ver;
-            File.WriteAllText(Application.StartupPath + @"\" + ProductName + ".ini", vFileName);
+            string vIniText = "[Product]" + '\r' + '\n';
+            vIniText += ProductName + '\r' + '\n';
+            vIniText += "[Version]" + '\r' + '\n';
+            vIniText += Ver;
+            File.WriteAllText(Application.StartupPath + @"\" + ProductName + ".ini", vIniText);
         }
 	}
 }
