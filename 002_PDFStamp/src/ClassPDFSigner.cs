@@ -62,6 +62,11 @@ namespace PDFStamp
         [ComVisible(true)]
         public ClassParameters PInfo;
         /// <summary>
+        /// The library's own work folder under the system temp folder, for the encrypted copy and
+        /// the chained per-page files.
+        /// </summary>
+        private static string TempFolder => System.IO.Path.GetTempPath() + @"PDFStamp\";
+        /// <summary>
         /// Remove password from pdf file
         /// </summary>
         /// <param name="FileOpenAs">File path</param>
@@ -171,7 +176,7 @@ namespace PDFStamp
                 {
                     // The library's own folder under the system temp folder is wiped at the start, so
                     // files left by an earlier run are never chained into this one.
-                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
+                    currPath = TempFolder;
                     if (System.IO.Directory.Exists(currPath))
                         System.IO.Directory.Delete(currPath, true);
                     if (OpenPassword == "" || OpenPassword == null) //no password
@@ -244,7 +249,7 @@ namespace PDFStamp
                     break;
                 case ClassParameters.SigOnPage.Both:
                     Status = true;
-                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
+                    currPath = TempFolder;
                     FinalFile = OpenAs;
                     System.IO.Directory.CreateDirectory(currPath);
                     if (System.IO.Directory.Exists(currPath))
@@ -281,7 +286,7 @@ namespace PDFStamp
                     break;
                 case ClassParameters.SigOnPage.All:
                     Status = true;
-                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
+                    currPath = TempFolder;
                     FinalFile = OpenAs;
                     System.IO.Directory.CreateDirectory(currPath);
                     if (System.IO.Directory.Exists(currPath))
@@ -311,7 +316,7 @@ namespace PDFStamp
                     if (PInfo.sigOnPageCustomizeNo.Contains("-") || PInfo.sigOnPageCustomizeNo.Contains(","))
                     {
                         Status = true;
-                        currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
+                        currPath = TempFolder;
                         FinalFile = OpenAs;
                         System.IO.Directory.CreateDirectory(currPath);
                         if (System.IO.Directory.Exists(currPath))
@@ -717,7 +722,7 @@ namespace PDFStamp
             {
                 try
                 {
-                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
+                    currPath = TempFolder;
                     if (System.IO.Directory.Exists(currPath))
                         System.IO.Directory.Delete(currPath, true);
                     if (OpenPassword == "" || OpenPassword == null) //no password
@@ -774,7 +779,7 @@ namespace PDFStamp
                     break;
                 case ClassParameters.SigOnPage.Both:
                     Status = true;
-                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
+                    currPath = TempFolder;
                     FinalFile = OpenAs;
                     System.IO.Directory.CreateDirectory(currPath);
                     if (System.IO.Directory.Exists(currPath))
@@ -802,7 +807,7 @@ namespace PDFStamp
                     break;
                 case ClassParameters.SigOnPage.All:
                     Status = true;
-                    currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
+                    currPath = TempFolder;
                     FinalFile = OpenAs;
                     System.IO.Directory.CreateDirectory(currPath);
                     if (System.IO.Directory.Exists(currPath))
@@ -829,7 +834,7 @@ namespace PDFStamp
                     if (PInfo.sigOnPageCustomizeNo.Contains("-") || PInfo.sigOnPageCustomizeNo.Contains(","))
                     {
                         Status = true;
-                        currPath = System.IO.Path.GetTempPath() + @"PDFStamp\";
+                        currPath = TempFolder;
                         FinalFile = OpenAs;
                         System.IO.Directory.CreateDirectory(currPath);
                         if (System.IO.Directory.Exists(currPath))
